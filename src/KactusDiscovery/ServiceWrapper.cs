@@ -1,0 +1,18 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    //Canal WCF del contrato T hacia el servidor de aplicaciones: valueA es el host, valueB el puerto
+    public class ServiceWrapper<T>
+    {
+        public T Channel { get; private set; }
+
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            string name = typeof(T).Name.StartsWith("I") ? typeof(T).Name.Substring(1) : typeof(T).Name;
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + name));
+            Channel = factory.CreateChannel();
+        }
+    }
+}
