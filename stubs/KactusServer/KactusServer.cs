@@ -63,7 +63,7 @@ namespace KactusServer
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object[] Params, ref object OwnerData)
         {
             byte[][] packets;
-            lock (Received) Received.Add("AS_GetRecords:" + CommandText + ":" + string.Join("|", Params));
+            lock (Received) Received.Add("AS_GetRecords:" + ProviderName + ":" + (CommandText ?? "null") + ":" + string.Join("|", Params));
             lock (Providers) packets = (Count < 0 ? Provider(ProviderName) : Provider(ProviderName).Take(Count)).ToArray();
             RecsOut = packets.Length;
             return packets.SelectMany(p => p).ToArray();
