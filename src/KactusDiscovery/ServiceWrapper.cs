@@ -10,7 +10,7 @@ namespace KactusDiscovery
         public ServiceWrapper(string valueA, string valueB)
         {
             string name = typeof(T).Name.StartsWith("I") ? typeof(T).Name.Substring(1) : typeof(T).Name;
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
                 new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + name));
             Channel = factory.CreateChannel();
         }

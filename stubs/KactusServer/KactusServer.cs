@@ -21,7 +21,7 @@ namespace KactusServer
         public static ServiceHost Open(int port)
         {
             ServiceHost host = new ServiceHost(typeof(KactusService));
-            host.AddServiceEndpoint(typeof(IKNmCarmgWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmCarmgWCF");
+            host.AddServiceEndpoint(typeof(IKNmCarmgWCF), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + port + "/KNmCarmgWCF");
             host.Open();
             return host;
         }

@@ -215,11 +215,11 @@ public class KNmCarmgTests : IDisposable
     }
 
     [Fact]
-    public void ProgramLoginReturnsZeroWhenTheConnectionFails()
+    public void ProgramLoginReturnsOneWhenTheConnectionFails()
     {
         LogIn();
         host.Close();
-        Assert.Equal(0, server.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+        Assert.Equal(1, server.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
         Assert.NotEmpty(error);
     }
 
