@@ -3,12 +3,6 @@ using System.Runtime.InteropServices;
 using KactusDiscovery;
 using KNmCarmgBD.ServiceReference;
 using System.ServiceModel;
-using System.ServiceModel.Channels;
-using System.Resources;
-using System.Runtime;
-using System.Net.NetworkInformation;
-using System.ServiceModel.Configuration;
-using System.Security.Policy;
 
 namespace KNmCarmgBD
 {
