@@ -11,7 +11,7 @@ namespace KNmCarmgBD
     [Guid("1284E388-BB8D-4847-AC30-6ABAF804B222")]
     public interface IKNmCarmg
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         //FUNCIONES BASE DE DATOS
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
@@ -45,26 +45,26 @@ namespace KNmCarmgBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         public KNmCarmg()
         {
         }
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IKNmCarmgWCF>(valueA, valueB).Channel;
+            g_host = host;
+            g_port = port;
+            com = new ServiceWrapper<IKNmCarmgWCF>(host, port).Channel;
         }
 
         #region IAppServer Members
