@@ -40,7 +40,7 @@ namespace KNmCarmgBD
     [ProgId("KNmCarmgBD.KNmCarmg")]
     public class KNmCarmg : IKNmCarmg, Midas.IAppServer, IDisposable
     {
-        String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        String InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         IKNmCarmgWCF com;
         object g_data_in;
         object g_data_out;
@@ -192,7 +192,7 @@ namespace KNmCarmgBD
                 return com.AS_DataRequest(ProviderName, datos);
             } catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -218,7 +218,7 @@ namespace KNmCarmgBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -244,7 +244,7 @@ namespace KNmCarmgBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -270,7 +270,7 @@ namespace KNmCarmgBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -296,7 +296,7 @@ namespace KNmCarmgBD
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -367,11 +367,11 @@ namespace KNmCarmgBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -391,11 +391,11 @@ namespace KNmCarmgBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -416,11 +416,11 @@ namespace KNmCarmgBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -443,11 +443,11 @@ namespace KNmCarmgBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -469,11 +469,11 @@ namespace KNmCarmgBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -494,11 +494,11 @@ namespace KNmCarmgBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
