@@ -311,9 +311,8 @@ namespace KNmCarmgBD
             {
 
                 g_data_in = p_data_in;
-                object[] p_data_in2 = (object[])p_data_in;
                 object[] p_data_out2;
-                int res = com.ProgramLogin(p_data_in2, out p_data_out2, out p_txtError);
+                int res = com.ProgramLogin((object[])p_data_in, out p_data_out2, out p_txtError);
                 p_data_out = p_data_out2;
                 return res;
             }
@@ -460,8 +459,7 @@ namespace KNmCarmgBD
             try
             {
                 object[] pTypData = (object[])pDataIN;
-                int res = com.GenerarRMT(pTypData);
-                return res;
+                return com.GenerarRMT(pTypData);
             }
             catch (FaultException ex)
             {
